@@ -346,9 +346,10 @@ namespace LabelITPlugin
 
         /// <summary>
         /// Uses the same mapping as AssignmentRule.GetOperatorText, with word operators in fixed
-        /// Polish instead of going through GetText. Unlisted values show as "=".
+        /// Polish instead of going through GetText. Unlisted values show as "=". AddConditionDialog
+        /// lists its operators with the same texts.
         /// </summary>
-        private string GetOperatorText(RuleOperator op)
+        internal static string GetOperatorText(RuleOperator op)
         {
             switch (op)
             {
