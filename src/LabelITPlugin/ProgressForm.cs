@@ -466,7 +466,7 @@ namespace LabelITPlugin
             // Wersja demonstracyjna - sprawdź limit zestawów (max 2)
             if (!plugin.IsRegistered)
             {
-                string defaultSetName = GetText("labelset_none", "<brak>");
+                string defaultSetName = GetText("labelset_none", "<none>");
                 // The placeholder is matched by its translated name, so this count depends on the
                 // same text key that the plugin uses for that set.
                 int currentSetCount = plugin.GetLabelSetNames().Count(name => name != defaultSetName);
@@ -514,7 +514,7 @@ namespace LabelITPlugin
         /// </summary>
         private void BtnDeleteLabelSet_Click(object sender, EventArgs e)
         {
-            string defaultSetName = GetText("labelset_none", "<brak>");
+            string defaultSetName = GetText("labelset_none", "<none>");
             string currentSetName = plugin.GetCurrentLabelSetName();
             if (currentSetName == defaultSetName)
             {
