@@ -681,6 +681,9 @@ namespace LabelITPlugin
                 var cell = unlabeledRow.Cells[colColorIndex] as DataGridViewButtonCell;
                 if (cell != null)
                 {
+                    // The cell shows its own empty value, not the column's text; Mono also reads
+                    // the column's text while setting a value on a row not yet in the grid.
+                    cell.UseColumnTextForButtonValue = false;
                     cell.Value = "";
                     cell.Style.BackColor = gridLabels.DefaultCellStyle.BackColor;
                     cell.Style.ForeColor = gridLabels.DefaultCellStyle.BackColor;
