@@ -140,18 +140,6 @@ namespace LabelITPlugin.Tests
             });
         }
 
-        /// <summary>Step that fills AddConditionDialog and presses OK.</summary>
-        internal static System.Action<Form> Condition(string parameter, string op, string value)
-        {
-            return dialog =>
-            {
-                Get<ComboBox>(dialog, "cmbParameter").SelectedItem = parameter;
-                Get<ComboBox>(dialog, "cmbOperator").SelectedItem = op;
-                Get<ComboBox>(dialog, "cmbValue").Text = value;
-                Get<Button>(dialog, "btnOK").PerformClick();
-            };
-        }
-
         [Fact]
         public void LabelsShowHideAndSelectTheirObjects()
         {

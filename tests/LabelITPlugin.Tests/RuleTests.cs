@@ -79,7 +79,7 @@ namespace LabelITPlugin.Tests
                     {
                         Get<Button>(condition, "btnOK").PerformClick();
                         Assert.True(condition.Visible);
-                        JobTests.Condition("[Name]", "=", "Wall 01")(condition);
+                        Condition("[Name]", "=", "Wall 01")(condition);
                     });
                 Assert.Equal(new[]
                 {

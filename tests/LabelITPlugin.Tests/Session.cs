@@ -150,12 +150,24 @@ namespace LabelITPlugin.Tests
             };
         }
 
-        /// <summary>Step that picks an item of a dialog's combo box and presses OK.</summary>
-        public static Action<Form> Pick(string item, string combo = "cmbParameter")
+        /// <summary>Step that picks a column dialog's parameter and presses OK.</summary>
+        public static Action<Form> Pick(string item)
         {
             return dialog =>
             {
-                Get<ComboBox>(dialog, combo).SelectedItem = item;
+                Get<ComboBox>(dialog, "cmbParameter").SelectedItem = item;
+                Get<Button>(dialog, "btnOK").PerformClick();
+            };
+        }
+
+        /// <summary>Step that fills AddConditionDialog and presses OK.</summary>
+        public static Action<Form> Condition(string parameter, string op, string value)
+        {
+            return dialog =>
+            {
+                Get<ComboBox>(dialog, "cmbParameter").SelectedItem = parameter;
+                Get<ComboBox>(dialog, "cmbOperator").SelectedItem = op;
+                Get<ComboBox>(dialog, "cmbValue").Text = value;
                 Get<Button>(dialog, "btnOK").PerformClick();
             };
         }
