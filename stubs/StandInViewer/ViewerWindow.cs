@@ -1,7 +1,7 @@
 /*
  * Window of the viewer stand-in, not the viewer's own: the plug-in's toolbar buttons, a
  * multi-select list of the model's objects showing colour, visibility and selection, and the
- * right-click menu built from the plug-in's context-menu buttons.
+ * right-click menu built from the plug-in's context-menu buttons. Closing it unloads the plug-in.
  */
 using System;
 using System.Drawing;
@@ -40,6 +40,7 @@ namespace StandInViewer
             Controls.Add(ObjectList);
             Controls.Add(Toolbar);
             host.Invalidated += RefreshObjects;
+            FormClosed += (s, e) => Plugin.OnUnload();
         }
 
         /// <summary>One toolbar button per plug-in button on a visible group; a click runs its callback.</summary>

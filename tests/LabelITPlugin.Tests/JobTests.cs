@@ -23,6 +23,18 @@ namespace LabelITPlugin.Tests
         }
 
         [Fact]
+        public void ClosingTheViewerUnloadsThePlugin()
+        {
+            Run(s =>
+            {
+                var form = s.MakeSet("U", "Done");
+                s.Window.Close();
+                Assert.True(form.IsDisposed);
+                Assert.DoesNotContain("U", s.Plugin.GetLabelSetNames());
+            });
+        }
+
+        [Fact]
         public void DemoMakesTwoOwnSetsAndKeepsTheDefaultOne()
         {
             Run(s =>
