@@ -1966,6 +1966,41 @@ namespace LabelITPlugin
             }
         }
 
+        // Quotes a CSV field holding a comma or a quote and doubles its quotes; e.g. Doors, "A"
+        // becomes "Doors, ""A""", while other values are written as they are.
+        internal static string CsvField(string value)
+        {
+            return value.IndexOfAny(new[] { ',', '"' }) < 0 ? value : "\"" + value.Replace("\"", "\"\"") + "\"";
+        }
+
+        // Splits a CSV line at the commas outside quoted fields, undoing CsvField; a quote counts
+        // only at the start of a field, so unquoted names with a quote inside still read as before.
+        internal static string[] SplitCsvLine(string line)
+        {
+            var fields = new List<string>();
+            var field = new StringBuilder();
+            bool quoted = false;
+            for (int i = 0; i < line.Length; i++)
+            {
+                char c = line[i];
+                if (quoted && c == '"' && i + 1 < line.Length && line[i + 1] == '"')
+                    field.Append(line[++i]);
+                else if (quoted && c == '"')
+                    quoted = false;
+                else if (!quoted && c == '"' && field.Length == 0)
+                    quoted = true;
+                else if (!quoted && c == ',')
+                {
+                    fields.Add(field.ToString());
+                    field.Clear();
+                }
+                else
+                    field.Append(c);
+            }
+            fields.Add(field.ToString());
+            return fields.ToArray();
+        }
+
         // Export etykiet i przypisań do pliku CSV (wszystkie zestawy poza <brak>)
         public void ExportToCSV(string filePath)
         {
@@ -2031,7 +2066,7 @@ namespace LabelITPlugin
                         var exportedLabelNames = new HashSet<string>();
                         foreach (LabelData label in labelsToExport)
                         {
-                            writer.WriteLine($"{label.Name},{label.WinColor.R},{label.WinColor.G},{label.WinColor.B}");
+                            writer.WriteLine($"{CsvField(label.Name)},{label.WinColor.R},{label.WinColor.G},{label.WinColor.B}");
                             exportedLabelNames.Add(label.Name);
                             exportedLabels++;
                         }
@@ -2070,7 +2105,7 @@ namespace LabelITPlugin
 
                             foreach (var assignment in assignments)
                             {
-                                writer.WriteLine($"{assignment.Key},{assignment.Value}");
+                                writer.WriteLine($"{assignment.Key},{CsvField(assignment.Value)}");
                                 exportedAssignments++;
                             }
                         }
@@ -2215,7 +2250,7 @@ namespace LabelITPlugin
                         // Parsuj etykiety
                         if (inLabelsSection && currentSetName != null && currentLabels != null)
                         {
-                            string[] parts = line.Split(',');
+                            string[] parts = SplitCsvLine(line);
                             // Lines with fewer than four fields are ignored, and fields past the
                             // fourth are ignored too.
                             if (parts.Length >= 4)
@@ -2254,7 +2289,7 @@ namespace LabelITPlugin
                         {
                             // Data rows seen before the first set marker are dropped, because no
                             // block is open to receive them.
-                            string[] parts = line.Split(',');
+                            string[] parts = SplitCsvLine(line);
                             if (parts.Length >= 2)
                             {
                                 string guid = parts[0].Trim();

@@ -1208,7 +1208,7 @@ namespace LabelITPlugin
                         
                         foreach (var label in currentSet.Labels.Values.OrderBy(l => l.Name))
                         {
-                            writer.WriteLine($"{label.Name},{label.Count}");
+                            writer.WriteLine($"{LabelITPluginMain.CsvField(label.Name)},{label.Count}");
                             exportedRows++;
                         }
                     }
@@ -1224,7 +1224,7 @@ namespace LabelITPlugin
                         
                         foreach (var label in currentSet.Labels.Values.OrderBy(l => l.Name))
                         {
-                            var dataColumns = new List<string> { label.Name, label.Count.ToString() };
+                            var dataColumns = new List<string> { LabelITPluginMain.CsvField(label.Name), label.Count.ToString() };
                             
                             foreach (string param in plugin.SelectedSumParameters)
                             {

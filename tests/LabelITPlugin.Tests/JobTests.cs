@@ -214,8 +214,8 @@ namespace LabelITPlugin.Tests
         {
             Run(s =>
             {
-                var form = s.MakeSet("S", "Walls");
-                s.Assign(form, "Walls", "Wall 03");
+                var form = s.MakeSet("S", "Walls, \"outer\"");
+                s.Assign(form, "Walls, \"outer\"", "Wall 03");
                 string path = Path.GetTempFileName();
                 s.Drive(() => s.Plugin.ExportToCSV(path));
 
@@ -228,7 +228,7 @@ namespace LabelITPlugin.Tests
                 Assert.Equal(new[] { "<none>", "S" }, s.Plugin.GetLabelSetNames());
                 s.Plugin.SwitchLabelSet("S");
                 var set = s.Plugin.GetCurrentLabelSet();
-                Assert.Equal("Walls", set.ElementLabels[s.Find("Wall 03").Guid]);
+                Assert.Equal("Walls, \"outer\"", set.ElementLabels[s.Find("Wall 03").Guid]);
                 Assert.Equal("0,0,255", s.ColorOf("Wall 03"));
             });
         }
