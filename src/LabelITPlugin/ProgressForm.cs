@@ -319,7 +319,9 @@ namespace LabelITPlugin
             }
             else
             {
-                // Enable: restore original
+                // Enable: dispose the gray version made while disabled and restore original
+                if (btn.Image != null && btn.Image != buttonOriginalImages[btn])
+                    btn.Image.Dispose();
                 btn.Image = buttonOriginalImages[btn];
                 btn.ForeColor = Color.Black;
                 // Turning visual styles back on lets the themed background replace the white one
