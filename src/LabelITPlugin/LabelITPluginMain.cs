@@ -369,18 +369,22 @@ namespace LabelITPlugin
         {
             lock (labelSetsLock)
             {
-                // The set keyed by NONE_LABEL_SET_KEY and unknown names are refused with false.
-                if (name == NONE_LABEL_SET_KEY || !labelSets.ContainsKey(name))
+                // The default set, keyed by the translated "labelset_none" text, and unknown names
+                // are refused with false.
+                if (name == GetText("labelset_none", "<none>") || !labelSets.ContainsKey(name))
                     return false;
 
                 // Przywróć kolory obiektów przed usunięciem zestawu
                 var elementLabels = labelSets[name].ElementLabels.Keys.ToList();
-                // Every element of the deleted set is reset, whether or not that set is current;
-                // each RemoveColorFromGuid call scans all objects, so the work grows with
-                // assignments times objects.
-                foreach (string guid in elementLabels)
+                // Elements are reset only when the deleted set is current, since otherwise they show
+                // the current set's colors; each RemoveColorFromGuid call scans all objects, so the
+                // work grows with assignments times objects.
+                if (currentLabelSetName == name)
                 {
-                    RemoveColorFromGuid(guid);
+                    foreach (string guid in elementLabels)
+                    {
+                        RemoveColorFromGuid(guid);
+                    }
                 }
 
                 labelSets.Remove(name);
@@ -407,6 +411,15 @@ namespace LabelITPlugin
                 {
                     currentLabelSetName = name;
                     ApplyCurrentLabelSetColors();
+                    // Visibility follows the new set too: a read-only set keeps no flags, so all
+                    // objects are shown again, and any other set reapplies its own flags.
+                    BIMVision.OBJECT_ID[] allObjects = labelSets[name].IsReadOnly ? api.GetAllObjects() : null;
+                    if (allObjects?.Length > 0)
+                    {
+                        api.SetVisibleMany(allObjects, BIMVision.VisibleType.vis_visible);
+                        api.Invalidate();
+                    }
+                    RefreshVisibility();
                     // UpdateButtonStates runs only when the window is open and not disposed, and
                     // any exception it throws is swallowed by SafeInvokeOnMainForm.
                     SafeInvokeOnMainForm(form => form.UpdateButtonStates());
@@ -1025,9 +1038,9 @@ namespace LabelITPlugin
 
         /// <summary>
         /// Returns the first property named paramName, across all property sets, whose value is a
-        /// double or a string that parses as a number in invariant culture; a matching property of
-        /// another type or with unparsable text is passed over and the search continues. Anything
-        /// else, including errors, yields 0.0.
+        /// double or a string that parses as a number in invariant culture, a decimal comma read as
+        /// a point; a matching property of another type or with unparsable text is passed over and
+        /// the search continues. Anything else, including errors, yields 0.0.
         /// </summary>
         public double GetNumericParameterValue(BIMVision.OBJECT_ID objId, string paramName)
         {
@@ -1049,7 +1062,7 @@ namespace LabelITPlugin
                         {
                             if (prop.value_type == BIMVision.ValueType.vt_double)
                                 return prop.value.value_num;
-                            if (prop.value_type == BIMVision.ValueType.vt_string && double.TryParse(prop.value.value_str, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double parsed))
+                            if (prop.value_type == BIMVision.ValueType.vt_string && double.TryParse(prop.value.value_str?.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double parsed))
                                 return parsed;
                         }
                     }
@@ -2786,8 +2799,9 @@ namespace LabelITPlugin
                 // true, while a non-numeric side makes every comparison false.
                 case RuleOperator.LessOrEqual:
                     // Próba numerycznego porównania (używa InvariantCulture aby zapobiec problemom przecinek/kropka)
-                    if (double.TryParse(paramValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double paramNum) &&
-                        double.TryParse(ruleValue, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double ruleNum))
+                    // A decimal comma is read as a point, so "12,5" is 12.5 and not 125.
+                    if (double.TryParse(paramValue.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double paramNum) &&
+                        double.TryParse(ruleValue?.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double ruleNum))
                     {
                         switch (op)
                         {
