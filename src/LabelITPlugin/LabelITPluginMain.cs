@@ -1062,7 +1062,7 @@ namespace LabelITPlugin
                         {
                             if (prop.value_type == BIMVision.ValueType.vt_double)
                                 return prop.value.value_num;
-                            if (prop.value_type == BIMVision.ValueType.vt_string && double.TryParse(prop.value.value_str?.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double parsed))
+                            if (prop.value_type == BIMVision.ValueType.vt_string && TryParseNumber(prop.value.value_str, out double parsed))
                                 return parsed;
                         }
                     }
@@ -2766,6 +2766,13 @@ namespace LabelITPlugin
             return "";
         }
 
+        // Parses a number in invariant culture with a decimal comma read as a point, so "12,5" is
+        // 12.5 and not 125; thousands separators are not allowed, and null gives false.
+        private static bool TryParseNumber(string text, out double value)
+        {
+            return double.TryParse(text?.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out value);
+        }
+
         // sprawdza czy reguła jest spełniona
         private bool EvaluateRule(string paramValue, RuleOperator op, string ruleValue)
         {
@@ -2799,9 +2806,8 @@ namespace LabelITPlugin
                 // true, while a non-numeric side makes every comparison false.
                 case RuleOperator.LessOrEqual:
                     // Próba numerycznego porównania (używa InvariantCulture aby zapobiec problemom przecinek/kropka)
-                    // A decimal comma is read as a point, so "12,5" is 12.5 and not 125.
-                    if (double.TryParse(paramValue.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double paramNum) &&
-                        double.TryParse(ruleValue?.Replace(',', '.'), System.Globalization.NumberStyles.Any & ~System.Globalization.NumberStyles.AllowThousands, System.Globalization.CultureInfo.InvariantCulture, out double ruleNum))
+                    if (TryParseNumber(paramValue, out double paramNum) &&
+                        TryParseNumber(ruleValue, out double ruleNum))
                     {
                         switch (op)
                         {
