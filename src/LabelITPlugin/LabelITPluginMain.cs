@@ -39,7 +39,7 @@ namespace LabelITPlugin
         private Dictionary<string, LabelSet> labelSets = new Dictionary<string, LabelSet>();
 
         // Nazwa aktualnie wybranego zestawu etykiet
-        private string currentLabelSetName = "<brak>";
+        private string currentLabelSetName = NONE_LABEL_SET_KEY;
 
         // Lista parametrów używanych do obliczania sum wartości etykiet
         public List<string> SelectedSumParameters = new List<string>();
@@ -243,9 +243,7 @@ namespace LabelITPlugin
             // empty text; e.g. GetText("msg_success", "Sukces") yields "Sukces" when no language
             // file supplied that key.
             string result = api.GetText(key);
-            string finalResult = !string.IsNullOrEmpty(result) ? result : defaultValue;
-            
-            return finalResult;
+            return !string.IsNullOrEmpty(result) ? result : defaultValue;
         }
 
         // DLLExport OnModelLoad wrapper
@@ -631,8 +629,6 @@ namespace LabelITPlugin
                     if (allObjects == null)
                         return;
 
-                    int cachedCount = 0;
-
                     foreach (var objId in allObjects)
                     {
                         try
@@ -645,7 +641,6 @@ namespace LabelITPlugin
                                 if (!string.IsNullOrEmpty(guid) && !guidToObjectIdCache.ContainsKey(guid))
                                 {
                                     guidToObjectIdCache[guid] = objId;
-                                    cachedCount++;
                                 }
                             }
                         }
@@ -2020,7 +2015,8 @@ namespace LabelITPlugin
             // Writes every non-read-only set as a block: a LABELSET marker, the sum-parameter list
             // under "# Columns", the labels as Name,R,G,B and the assignments as GUID,Label,
             // closed by an END LABELSET marker. ImportFromCSV recognizes these markers and
-            // headers, and fields are joined with bare commas and no quoting.
+            // headers. Fields are joined with commas, and label names holding a comma or a quote
+            // are quoted by CsvField.
             try
             {
                 // Sprawdź rejestrację
