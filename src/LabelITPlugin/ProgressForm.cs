@@ -55,24 +55,24 @@ namespace LabelITPlugin
             AdjustLabelSetLayout();
             
             // Panel etykiet
-            label1.Text = GetText("main_section_labels", "ETYKIETY");
+            lblLabels.Text = GetText("main_section_labels", "ETYKIETY");
             btnAdd.Text = GetText("main_btn_add", "Dodaj");
             btnRemove.Text = GetText("main_btn_remove", "Usuń");
             importData.Text = GetText("main_btn_import", "Importuj");
             
             // Panel przypisywania
-            label2.Text = GetText("main_section_assign", "PRZYPISZ ETYKIETĘ");
+            lblAssign.Text = GetText("main_section_assign", "PRZYPISZ ETYKIETĘ");
             btnAssign.Text = GetText("main_btn_assign", "Przypisz");
             btnRemoveLabel.Text = GetText("main_btn_detach", "Odłącz");
             btnAutoAssign.Text = GetText("main_btn_auto_assign", "Auto-przypisanie");
 
             // Panel edycji tabeli
-            label4.Text = GetText("main_section_edit_table", "EDYCJA TABELI");
+            lblEditTable.Text = GetText("main_section_edit_table", "EDYCJA TABELI");
             btnAddColumn.Text = GetText("main_btn_add_column", "Dodaj Kolumnę");
             btnRemoveColumn.Text = GetText("main_btn_remove_column", "Usuń Kolumnę");
             
             // Panel widoczności
-            label3.Text = GetText("main_section_visibility", "WIDOCZNOŚĆ");
+            lblVisibility.Text = GetText("main_section_visibility", "WIDOCZNOŚĆ");
             btnSelectInModel.Text = GetText("main_btn_select_in_model", "Zaznacz w Modelu");
             btnShowAll.Text = GetText("main_btn_show_all", "Pokaż wszystkie");
             btnHideAll.Text = GetText("main_btn_hide_all", "Ukryj wszystkie");
@@ -961,7 +961,6 @@ namespace LabelITPlugin
                         // the viewer use.
                         label.WinColor = colorDialog.Color;
                         label.Color = new ColorRGB { r = colorDialog.Color.R, g = colorDialog.Color.G, b = colorDialog.Color.B };
-                        ColorRGB newColor = new ColorRGB { r = colorDialog.Color.R, g = colorDialog.Color.G, b = colorDialog.Color.B };
                         var allObjects = api.GetAllObjects();
                         if (allObjects != null)
                         {
@@ -978,7 +977,7 @@ namespace LabelITPlugin
                                         var info = api.GetObjectInfo2(new[] { objId });
                                         if (info != null && info.Length > 0 && info[0].global_id == entityId)
                                         {
-                                            api.SetColor(objId, newColor, false);
+                                            api.SetColor(objId, label.Color, false);
                                             break;
                                         }
                                     }
@@ -1394,12 +1393,12 @@ namespace LabelITPlugin
 
         }
 
-        private void label1_Click(object sender, EventArgs e)
+        private void lblLabels_Click(object sender, EventArgs e)
         {
 
         }
 
-        private void label2_Click(object sender, EventArgs e)
+        private void lblAssign_Click(object sender, EventArgs e)
         {
 
         }
@@ -1454,7 +1453,7 @@ namespace LabelITPlugin
             actionPanel.BackColor = Color.FromArgb(245, 255, 250); // Mint
             
             // Table/visibility panel: yellow theme
-            searchPanel.BackColor = Color.FromArgb(255, 255, 240); // Ivory
+            tablePanel.BackColor = Color.FromArgb(255, 255, 240); // Ivory
             
             // Neutral theme for bottom panel
             bottomPanel.BackColor = Color.FromArgb(248, 248, 248);
@@ -1513,12 +1512,12 @@ namespace LabelITPlugin
             }
         }
 
-        private void label4_Click(object sender, EventArgs e)
+        private void lblEditTable_Click(object sender, EventArgs e)
         {
 
         }
 
-        private void label3_Click(object sender, EventArgs e)
+        private void lblVisibility_Click(object sender, EventArgs e)
         {
 
         }
@@ -1587,10 +1586,9 @@ namespace LabelITPlugin
         private Button btnDeleteLabelSet;
         private Label lblLabelSet;
         /// <summary>
-        /// Despite its name, this panel holds the table-edit and visibility buttons. The search box
-        /// sits in bottomPanel.
+        /// Holds the table-edit and visibility buttons. The search box sits in bottomPanel.
         /// </summary>
-        private Panel searchPanel;
+        private Panel tablePanel;
         private TextBox txtSearch;
         private Label lblSearch;
         private Button btnAutoAssign;
@@ -1604,13 +1602,12 @@ namespace LabelITPlugin
         /// </summary>
         private Button importData;
         /// <summary>
-        /// Section headings whose texts ApplyTranslations sets: label1 for labels, label2 for
-        /// assignment, label3 for visibility, label4 for table editing.
+        /// Section headings whose texts ApplyTranslations sets.
         /// </summary>
-        private Label label1;
-        private Label label2;
-        private Label label3;
-        private Label label4;
+        private Label lblLabels;
+        private Label lblAssign;
+        private Label lblVisibility;
+        private Label lblEditTable;
 
         /// <summary>
         /// Creates the controls, loads the button images and icon from the form's resources, and
@@ -1638,24 +1635,24 @@ namespace LabelITPlugin
             this.btnExportTable = new Button();
             this.lblSearch = new Label();
             this.txtSearch = new TextBox();
-            this.label4 = new Label();
+            this.lblEditTable = new Label();
             this.btnRemoveColumn = new Button();
             this.btnAddColumn = new Button();
             this.btnShowAll = new Button();
             this.btnHideAll = new Button();
             this.actionPanel = new Panel();
-            this.label2 = new Label();
-            this.label1 = new Label();
+            this.lblAssign = new Label();
+            this.lblLabels = new Label();
             this.btnAutoAssign = new Button();
             this.importData = new Button();
             this.gridLabels = new DataGridView();
-            this.searchPanel = new Panel();
-            this.label3 = new Label();
+            this.tablePanel = new Panel();
+            this.lblVisibility = new Label();
             this.labelSetPanel.SuspendLayout();
             this.bottomPanel.SuspendLayout();
             this.actionPanel.SuspendLayout();
             ((System.ComponentModel.ISupportInitialize)(this.gridLabels)).BeginInit();
-            this.searchPanel.SuspendLayout();
+            this.tablePanel.SuspendLayout();
             this.SuspendLayout();
             // 
             // btnSelectInModel
@@ -1883,17 +1880,17 @@ namespace LabelITPlugin
             this.txtSearch.TabIndex = 1;
             this.txtSearch.TextChanged += new EventHandler(this.TxtSearch_TextChanged);
             // 
-            // label4
+            // lblEditTable
             // 
-            this.label4.AutoSize = true;
-            this.label4.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
-            this.label4.Location = new Point(28, 14);
-            this.label4.Margin = new Padding(4, 0, 4, 0);
-            this.label4.Name = "label4";
-            this.label4.Size = new Size(179, 25);
-            this.label4.TabIndex = 8;
-            this.label4.Text = "EDYCJA TABELI";
-            this.label4.Click += new EventHandler(this.label4_Click);
+            this.lblEditTable.AutoSize = true;
+            this.lblEditTable.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
+            this.lblEditTable.Location = new Point(28, 14);
+            this.lblEditTable.Margin = new Padding(4, 0, 4, 0);
+            this.lblEditTable.Name = "lblEditTable";
+            this.lblEditTable.Size = new Size(179, 25);
+            this.lblEditTable.TabIndex = 8;
+            this.lblEditTable.Text = "EDYCJA TABELI";
+            this.lblEditTable.Click += new EventHandler(this.lblEditTable_Click);
             // 
             // btnRemoveColumn
             // 
@@ -1955,8 +1952,8 @@ namespace LabelITPlugin
             // 
             // actionPanel
             // 
-            this.actionPanel.Controls.Add(this.label2);
-            this.actionPanel.Controls.Add(this.label1);
+            this.actionPanel.Controls.Add(this.lblAssign);
+            this.actionPanel.Controls.Add(this.lblLabels);
             this.actionPanel.Controls.Add(this.btnAutoAssign);
             this.actionPanel.Controls.Add(this.importData);
             this.actionPanel.Controls.Add(this.btnRemoveLabel);
@@ -1971,31 +1968,31 @@ namespace LabelITPlugin
             this.actionPanel.Size = new Size(1200, 109);
             this.actionPanel.TabIndex = 2;
             // 
-            // label2
+            // lblAssign
             // 
-            this.label2.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            this.label2.AutoSize = true;
-            this.label2.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
-            this.label2.ForeColor = Color.FromArgb(70, 70, 70);
-            this.label2.Location = new Point(651, 11);
-            this.label2.Margin = new Padding(4, 0, 4, 0);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(226, 25);
-            this.label2.TabIndex = 7;
-            this.label2.Text = "PRZYPISZ ETYKIETĘ";
-            this.label2.Click += new EventHandler(this.label2_Click);
+            this.lblAssign.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            this.lblAssign.AutoSize = true;
+            this.lblAssign.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
+            this.lblAssign.ForeColor = Color.FromArgb(70, 70, 70);
+            this.lblAssign.Location = new Point(651, 11);
+            this.lblAssign.Margin = new Padding(4, 0, 4, 0);
+            this.lblAssign.Name = "lblAssign";
+            this.lblAssign.Size = new Size(226, 25);
+            this.lblAssign.TabIndex = 7;
+            this.lblAssign.Text = "PRZYPISZ ETYKIETĘ";
+            this.lblAssign.Click += new EventHandler(this.lblAssign_Click);
             // 
-            // label1
+            // lblLabels
             // 
-            this.label1.AutoSize = true;
-            this.label1.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
-            this.label1.Location = new Point(28, 11);
-            this.label1.Margin = new Padding(4, 0, 4, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(117, 25);
-            this.label1.TabIndex = 6;
-            this.label1.Text = "ETYKIETY";
-            this.label1.Click += new EventHandler(this.label1_Click);
+            this.lblLabels.AutoSize = true;
+            this.lblLabels.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
+            this.lblLabels.Location = new Point(28, 11);
+            this.lblLabels.Margin = new Padding(4, 0, 4, 0);
+            this.lblLabels.Name = "lblLabels";
+            this.lblLabels.Size = new Size(117, 25);
+            this.lblLabels.TabIndex = 6;
+            this.lblLabels.Text = "ETYKIETY";
+            this.lblLabels.Click += new EventHandler(this.lblLabels_Click);
             // 
             // btnAutoAssign
             // 
@@ -2046,35 +2043,35 @@ namespace LabelITPlugin
             this.gridLabels.CellDoubleClick += new DataGridViewCellEventHandler(this.GridLabels_CellDoubleClick);
             this.gridLabels.SelectionChanged += new EventHandler(this.GridLabels_SelectionChanged);
             // 
-            // searchPanel
+            // tablePanel
             // 
-            this.searchPanel.Controls.Add(this.label4);
-            this.searchPanel.Controls.Add(this.label3);
-            this.searchPanel.Controls.Add(this.btnSelectInModel);
-            this.searchPanel.Controls.Add(this.btnRemoveColumn);
-            this.searchPanel.Controls.Add(this.btnShowAll);
-            this.searchPanel.Controls.Add(this.btnHideAll);
-            this.searchPanel.Controls.Add(this.btnAddColumn);
-            this.searchPanel.Dock = DockStyle.Top;
-            this.searchPanel.Location = new Point(0, 257);
-            this.searchPanel.Name = "searchPanel";
-            this.searchPanel.Padding = new Padding(15, 8, 15, 8);
-            this.searchPanel.Size = new Size(1200, 111);
-            this.searchPanel.TabIndex = 4;
+            this.tablePanel.Controls.Add(this.lblEditTable);
+            this.tablePanel.Controls.Add(this.lblVisibility);
+            this.tablePanel.Controls.Add(this.btnSelectInModel);
+            this.tablePanel.Controls.Add(this.btnRemoveColumn);
+            this.tablePanel.Controls.Add(this.btnShowAll);
+            this.tablePanel.Controls.Add(this.btnHideAll);
+            this.tablePanel.Controls.Add(this.btnAddColumn);
+            this.tablePanel.Dock = DockStyle.Top;
+            this.tablePanel.Location = new Point(0, 257);
+            this.tablePanel.Name = "tablePanel";
+            this.tablePanel.Padding = new Padding(15, 8, 15, 8);
+            this.tablePanel.Size = new Size(1200, 111);
+            this.tablePanel.TabIndex = 4;
             // 
-            // label3
+            // lblVisibility
             // 
-            this.label3.Anchor = AnchorStyles.Top | AnchorStyles.Right;
-            this.label3.AutoSize = true;
-            this.label3.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
-            this.label3.ForeColor = Color.FromArgb(70, 70, 70);
-            this.label3.Location = new Point(651, 14);
-            this.label3.Margin = new Padding(4, 0, 4, 0);
-            this.label3.Name = "label3";
-            this.label3.Size = new Size(163, 25);
-            this.label3.TabIndex = 8;
-            this.label3.Text = "WIDOCZNOŚĆ";
-            this.label3.Click += new EventHandler(this.label3_Click);
+            this.lblVisibility.Anchor = AnchorStyles.Top | AnchorStyles.Right;
+            this.lblVisibility.AutoSize = true;
+            this.lblVisibility.Font = new Font("Microsoft Sans Serif", 10F, FontStyle.Bold, GraphicsUnit.Point, ((byte)(238)));
+            this.lblVisibility.ForeColor = Color.FromArgb(70, 70, 70);
+            this.lblVisibility.Location = new Point(651, 14);
+            this.lblVisibility.Margin = new Padding(4, 0, 4, 0);
+            this.lblVisibility.Name = "lblVisibility";
+            this.lblVisibility.Size = new Size(163, 25);
+            this.lblVisibility.TabIndex = 8;
+            this.lblVisibility.Text = "WIDOCZNOŚĆ";
+            this.lblVisibility.Click += new EventHandler(this.lblVisibility_Click);
             // 
             // ProgressForm
             // 
@@ -2082,7 +2079,7 @@ namespace LabelITPlugin
             this.AutoScaleMode = AutoScaleMode.Font;
             this.ClientSize = new Size(1200, 842);
             this.Controls.Add(this.gridLabels);
-            this.Controls.Add(this.searchPanel);
+            this.Controls.Add(this.tablePanel);
             this.Controls.Add(this.actionPanel);
             this.Controls.Add(this.labelSetPanel);
             this.Controls.Add(this.bottomPanel);
@@ -2100,8 +2097,8 @@ namespace LabelITPlugin
             this.actionPanel.ResumeLayout(false);
             this.actionPanel.PerformLayout();
             ((System.ComponentModel.ISupportInitialize)(this.gridLabels)).EndInit();
-            this.searchPanel.ResumeLayout(false);
-            this.searchPanel.PerformLayout();
+            this.tablePanel.ResumeLayout(false);
+            this.tablePanel.PerformLayout();
             this.ResumeLayout(false);
         }
     }
