@@ -128,8 +128,8 @@ namespace LabelITPlugin
         private ComboBox cmbLabel;
         private Button btnOK;
         private Button btnCancel;
-        private Label label1;
-        private Label label2;
+        private Label lblConditions;
+        private Label lblTarget;
 
         /// <summary>
         /// The one rule instance that all the handlers edit. It starts empty, and after OK it has
@@ -166,8 +166,8 @@ namespace LabelITPlugin
             btnAddCondition.Text = GetText("edit_rule_btn_add_condition", "Dodaj Warunek");
             btnEditCondition.Text = GetText("edit_rule_btn_edit_condition", "Edytuj Warunek");
             btnRemoveCondition.Text = GetText("edit_rule_btn_remove_condition", "Usuń Warunek");
-            label1.Text = GetText("edit_rule_label_conditions", "Warunki (element musi spełniać wszystkie):");
-            label2.Text = GetText("edit_rule_label_target", "Etykieta docelowa:");
+            lblConditions.Text = GetText("edit_rule_label_conditions", "Warunki (element musi spełniać wszystkie):");
+            lblTarget.Text = GetText("edit_rule_label_target", "Etykieta docelowa:");
             btnOK.Text = GetText("btn_ok", "OK");
             btnCancel.Text = GetText("btn_cancel", "Anuluj");
             lblElementCount.Text = string.Format(GetText("edit_rule_element_count", "Liczba elementów spełniających warunki: {0}"), 0);
@@ -186,13 +186,13 @@ namespace LabelITPlugin
         private void AdjustLabelComboBoxLayout()
         {
             // Get the width of the label text
-            using (Graphics g = label2.CreateGraphics())
+            using (Graphics g = lblTarget.CreateGraphics())
             {
-                SizeF textSize = g.MeasureString(label2.Text, label2.Font);
+                SizeF textSize = g.MeasureString(lblTarget.Text, lblTarget.Font);
                 int labelWidth = (int)Math.Ceiling(textSize.Width);
 
                 // Position the combobox after the label with some padding
-                int newLeft = label2.Left + labelWidth + 10;
+                int newLeft = lblTarget.Left + labelWidth + 10;
 
                 // Ensure minimum left position
                 if (newLeft < 150) newLeft = 150;
@@ -418,8 +418,8 @@ namespace LabelITPlugin
             this.cmbLabel = new ComboBox();
             this.btnOK = new Button();
             this.btnCancel = new Button();
-            this.label1 = new Label();
-            this.label2 = new Label();
+            this.lblConditions = new Label();
+            this.lblTarget = new Label();
             ((ISupportInitialize)(this.gridConditions)).BeginInit();
             this.SuspendLayout();
             // 
@@ -529,26 +529,26 @@ namespace LabelITPlugin
             this.btnCancel.Text = "Anuluj";
             this.btnCancel.UseVisualStyleBackColor = true;
             // 
-            // label1
+            // lblConditions
             // 
-            this.label1.AutoSize = true;
-            this.label1.Location = new Point(22, 23);
-            this.label1.Margin = new Padding(4, 0, 4, 0);
-            this.label1.Name = "label1";
-            this.label1.Size = new Size(313, 20);
-            this.label1.TabIndex = 8;
-            this.label1.Text = "Warunki (element musi spełniać wszystkie):";
+            this.lblConditions.AutoSize = true;
+            this.lblConditions.Location = new Point(22, 23);
+            this.lblConditions.Margin = new Padding(4, 0, 4, 0);
+            this.lblConditions.Name = "lblConditions";
+            this.lblConditions.Size = new Size(313, 20);
+            this.lblConditions.TabIndex = 8;
+            this.lblConditions.Text = "Warunki (element musi spełniać wszystkie):";
             // 
-            // label2
+            // lblTarget
             // 
-            this.label2.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
-            this.label2.AutoSize = true;
-            this.label2.Location = new Point(22, 538);
-            this.label2.Margin = new Padding(4, 0, 4, 0);
-            this.label2.Name = "label2";
-            this.label2.Size = new Size(141, 20);
-            this.label2.TabIndex = 9;
-            this.label2.Text = "Etykieta docelowa:";
+            this.lblTarget.Anchor = AnchorStyles.Bottom | AnchorStyles.Left;
+            this.lblTarget.AutoSize = true;
+            this.lblTarget.Location = new Point(22, 538);
+            this.lblTarget.Margin = new Padding(4, 0, 4, 0);
+            this.lblTarget.Name = "lblTarget";
+            this.lblTarget.Size = new Size(141, 20);
+            this.lblTarget.TabIndex = 9;
+            this.lblTarget.Text = "Etykieta docelowa:";
             // 
             // EditRuleDialog
             // 
@@ -557,8 +557,8 @@ namespace LabelITPlugin
             this.AutoScaleMode = AutoScaleMode.Font;
             this.CancelButton = this.btnCancel;
             this.ClientSize = new Size(951, 678);
-            this.Controls.Add(this.label2);
-            this.Controls.Add(this.label1);
+            this.Controls.Add(this.lblTarget);
+            this.Controls.Add(this.lblConditions);
             this.Controls.Add(this.btnCancel);
             this.Controls.Add(this.btnOK);
             this.Controls.Add(this.cmbLabel);
