@@ -21,8 +21,8 @@ namespace BIMVision
             // A boxed value of any other type, or null, gives false instead of throwing.
             if (obj is OBJECT_ID)
             {
-                OBJECT_ID type = (OBJECT_ID) obj;
-                return this.id == type.id;
+                OBJECT_ID other = (OBJECT_ID) obj;
+                return this.id == other.id;
             }
             else
             {
