@@ -290,18 +290,19 @@ namespace LabelITPlugin
         {
             if (!buttonOriginalImages.ContainsKey(btn)) return;
 
+            // Dispose previous disabled image if it exists and is different from original; both
+            // branches below replace it.
+            if (btn.Image != null && btn.Image != buttonOriginalImages[btn])
+            {
+                btn.Image.Dispose();
+            }
+
             if (!btn.Enabled)
             {
                 // Disable: create gray version
                 Image original = buttonOriginalImages[btn];
                 if (original != null)
                 {
-                    // Dispose previous disabled image if it exists and is different from original
-                    if (btn.Image != null && btn.Image != original) 
-                    {
-                        btn.Image.Dispose();
-                    }
-
                     Bitmap bmp = new Bitmap(original.Width, original.Height);
                     using (Graphics g = Graphics.FromImage(bmp))
                     {
@@ -319,9 +320,7 @@ namespace LabelITPlugin
             }
             else
             {
-                // Enable: dispose the gray version made while disabled and restore original
-                if (btn.Image != null && btn.Image != buttonOriginalImages[btn])
-                    btn.Image.Dispose();
+                // Enable: restore original
                 btn.Image = buttonOriginalImages[btn];
                 btn.ForeColor = Color.Black;
                 // Turning visual styles back on lets the themed background replace the white one
